@@ -11,14 +11,21 @@ namespace Tests
     /// <summary>
     /// One class, so the tests run one at a time; each gets its own queue root.
     /// </summary>
-    public class OrderTests
+    public class OrderTests : IDisposable
     {
+        private readonly string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private readonly StringWriter output = new StringWriter();
 
         public OrderTests()
         {
-            Environment.SetEnvironmentVariable("MSMQ_ROOT", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            Environment.SetEnvironmentVariable("MSMQ_ROOT", this.root);
             Console.SetOut(this.output);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(this.root))
+                Directory.Delete(this.root, true);
         }
 
         private static Task Start(string program)
