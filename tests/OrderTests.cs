@@ -39,7 +39,7 @@ namespace Tests
             _ = Start("Worker");
             Console.SetIn(new StringReader(Environment.NewLine));
             await Start("Consumer").WaitAsync(TimeSpan.FromSeconds(30));
-            Assert.Matches("Processed OrderID--->(?!0{8}-)[0-9a-f-]{36}", this.output.ToString());
+            Assert.Matches("Processed OrderID--->(?!" + Guid.Empty + ")[0-9a-f-]{36}", this.output.ToString());
             Assert.Contains("Processed FirstName--->jane, processed on ", this.output.ToString());
         }
 
