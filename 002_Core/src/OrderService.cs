@@ -102,6 +102,7 @@ namespace Core
                     break;
                 }
             }
+            queue.Close();
             this.signal.Set();
         }
     }
