@@ -22,7 +22,7 @@ namespace Consumer
             OrderService ser = new OrderService();
             // The result is not checked; the printout after this call only shows whatever
             // PlaceOrder left in oInfo's OrderID and FirstName.
-            bool isSuccess = ser.PlaceOrder(oInfo);
+            ser.PlaceOrder(oInfo);
             
             Console.WriteLine("*******************************");
             Console.WriteLine("Processed OrderID--->" + oInfo.OrderID);

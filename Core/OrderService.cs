@@ -43,11 +43,8 @@ namespace Core
 
         private string SendOrder2Queue(OrderInfo order)
         {
-            string orderQueueName = Config.OrderQueueConnectionString;
-            string orderResponseQueueName = Config.OrderResponseQueueConnectionString;
-
-            MessageQueue responseQueue = new MessageQueue(orderResponseQueueName);
-            MessageQueue queue = new MessageQueue(orderQueueName);
+            MessageQueue responseQueue = new MessageQueue(Config.OrderResponseQueueConnectionString);
+            MessageQueue queue = new MessageQueue(Config.OrderQueueConnectionString);
             MessageQueueTransaction transaction = new MessageQueueTransaction();
             Message msg = new Message();
             msg.Body = order;
@@ -71,8 +68,7 @@ namespace Core
         private void CheckResponseQueue(Object state)
         {
             string correlationID = (string)state;
-            string orderResponseQueueName = Config.OrderResponseQueueConnectionString;
-            MessageQueue queue = new MessageQueue(orderResponseQueueName);
+            MessageQueue queue = new MessageQueue(Config.OrderResponseQueueConnectionString);
             queue.Formatter = new XmlMessageFormatter(new Type[] { typeof(OrderInfo) });
             while (true)
             {
